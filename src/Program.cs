@@ -130,6 +130,8 @@ public class Program
         }
         catch (NXOpen.NXException ex)
         {
+            retValue = 1;
+            theSession.ListingWindow.WriteFullline("Unable to export the assembly. Error : " + ex.Message);
         }
         return retValue;
     }
@@ -148,9 +150,8 @@ public class Program
             {
                 if (childComponent == null) continue;
 
-                // The cast assumes the prototype is a Part; a component whose prototype is not
-                // loaded as a Part would fail here.
-                string partName = ((NXOpen.Part)childComponent.Prototype).FullPath;
+                // A component whose part is not loaded has no prototype; it is counted by its name.
+                string partName = childComponent.Prototype != null ? ((NXOpen.Part)childComponent.Prototype).FullPath : childComponent.DisplayName;
                 if (partQuantities.ContainsKey(partName))
                 {
                     partQuantities[partName]++;
@@ -227,7 +228,7 @@ public class Program
                 if (ChildComponent != null)
                 {
                     // Gather File Name
-                    string fileName = ((NXOpen.Part)ChildComponent.Prototype).FullPath;
+                    string fileName = ChildComponent.Prototype != null ? ((NXOpen.Part)ChildComponent.Prototype).FullPath : ChildComponent.DisplayName;
 
                     // Retriew Transformation Matrix
                     string transformation = GetCompTransform(ChildComponent);

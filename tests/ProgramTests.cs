@@ -17,7 +17,8 @@ public class ProgramTests
         File.WriteAllText(Path.Combine(dir, "sub.prt"),
             "attribute|User Defined Properties|Material|Steel\n" +
             "attribute|Other|Hidden|x\n" +
-            "component|bolt.prt|4 0 0|1 0 0 0 1 0 0 0 1\n");
+            "component|bolt.prt|4 0 0|1 0 0 0 1 0 0 0 1\n" +
+            "component|gone.prt|0 0 7|1 0 0 0 1 0 0 0 1\n");
         File.WriteAllText(Path.Combine(dir, "bolt.prt"), "attribute||Material|Brass\n");
         string top = Path.Combine(dir, "top.prt");
 
@@ -32,11 +33,12 @@ public class ProgramTests
         Program.ReportParentChildWithTransform(root);
         Program.WriteResultsToFile(top);
 
-        Assert.Equal("File Name|Author|Material\ntop|Ann|\nsub||Steel\nbolt||Brass\n",
+        Assert.Equal("File Name|Author|Material\ntop|Ann|\nsub||Steel\nbolt||Brass\ngone||\n",
             File.ReadAllText(Path.Combine(dir, "top_Section1.txt")).Replace("\r\n", "\n"));
         Assert.Equal("Parent Name|Child Name|Transformation Matrix|Quantity\n" +
             "top|sub|1 0 0 1 0 1 0 2 0 0 1 3 0 0 0 1|1\n" +
             "sub|bolt|1 0 0 4 0 1 0 0 0 0 1 0 0 0 0 1|2\n" +
+            "sub|gone|1 0 0 0 0 1 0 0 0 0 1 7 0 0 0 1|1\n" +
             "top|bolt|0 -1 0 0 1 0 0 0 0 0 1 5 0 0 0 1|2\n",
             File.ReadAllText(Path.Combine(dir, "top_Section2.txt")).Replace("\r\n", "\n"));
         Directory.Delete(dir, true);

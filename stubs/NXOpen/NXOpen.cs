@@ -57,7 +57,8 @@ namespace NXOpen
         internal List<ComponentLine> componentLines = new List<ComponentLine>();
         internal Component root;
 
-        // Reads the file, then every child part it names, each file once.
+        // Reads the file, then every child part it names, each file once. A child whose file is
+        // missing is left unloaded, as the host does: its component has no prototype.
         internal Part(string fullPath, Dictionary<string, Part> loaded)
         {
             FullPath = fullPath;
@@ -80,9 +81,9 @@ namespace NXOpen
                     throw new NXException("Unreadable line in " + fullPath + ": " + line);
                 string childPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(fullPath), fields[1]));
                 Part child;
-                if (!loaded.TryGetValue(childPath, out child))
+                if (!loaded.TryGetValue(childPath, out child) && File.Exists(childPath))
                     child = new Part(childPath, loaded);
-                componentLines.Add(new ComponentLine { part = child, origin = origin, orientation = orientation });
+                componentLines.Add(new ComponentLine { name = Path.GetFileNameWithoutExtension(childPath), part = child, origin = origin, orientation = orientation });
             }
         }
 
@@ -103,6 +104,7 @@ namespace NXOpen
 
     internal class ComponentLine
     {
+        internal string name;
         internal Part part;
         internal double[] origin;
         internal double[] orientation;
@@ -128,7 +130,7 @@ namespace NXOpen
             if (!loaded.TryGetValue(fullPath, out part))
                 part = new Part(fullPath, loaded);
             if (part.root == null && part.componentLines.Count > 0)
-                part.root = new Component(part, new double[3], new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 });
+                part.root = new Component(Path.GetFileNameWithoutExtension(fullPath), part, new double[3], new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 });
             return part;
         }
 
@@ -211,6 +213,7 @@ namespace NXOpen.Assemblies
 {
     public class Component : NXObject
     {
+        private string name;
         private Part part;
         private Component[] children;
         internal double[] origin;
@@ -218,17 +221,19 @@ namespace NXOpen.Assemblies
 
         // One component per component line at every level, so a subassembly used twice has its
         // children twice.
-        internal Component(Part part, double[] origin, double[] orientation)
+        internal Component(string name, Part part, double[] origin, double[] orientation)
         {
+            this.name = name;
             this.part = part;
             this.origin = origin;
             this.orientation = orientation;
-            children = part.componentLines.Select(line => new Component(line.part, line.origin, line.orientation)).ToArray();
+            children = part == null ? new Component[0]
+                : part.componentLines.Select(line => new Component(line.name, line.part, line.origin, line.orientation)).ToArray();
         }
 
         public string DisplayName
         {
-            get { return System.IO.Path.GetFileNameWithoutExtension(part.FullPath); }
+            get { return name; }
         }
 
         public BasePart Prototype
@@ -243,7 +248,7 @@ namespace NXOpen.Assemblies
 
         public NXObject.AttributeInformation[] GetUserAttributes()
         {
-            return part.attributes.ToArray();
+            return part == null ? new NXObject.AttributeInformation[0] : part.attributes.ToArray();
         }
     }
 }
