@@ -39,7 +39,7 @@ public class Program
         }
     }
 
-    public static string SelectTextFile(string prompt)
+    public static string SelectPartFile(string prompt)
     {
         theUfSession.Ui.SetPrompt(prompt);
         System.Windows.Forms.OpenFileDialog fileOpenDialog = new System.Windows.Forms.OpenFileDialog();
@@ -65,7 +65,7 @@ public class Program
             theProgram = new Program();
 
             NXOpen.Part ownerPart = null;
-            string topNodeFileName = SelectTextFile("Select a Topnode");
+            string topNodeFileName = SelectPartFile("Select a Topnode");
             // Open here TopNode Part File
             if (System.IO.File.Exists(topNodeFileName))
             {
@@ -265,17 +265,17 @@ public class Program
     {
         if (component == null) return "";
 
-        string instanceName = String.Empty;
+        string partName = String.Empty;
         string referenceSet = String.Empty;
-        string componentName = String.Empty;
+        string instanceName = String.Empty;
         double[] origin = new double[3];
-        double[] inputCsys = new double[9];
+        double[] csysMatrix = new double[9];
         double[,] transform = new double[4, 4];
 
         try
         {
-            theUfSession.Assem.AskComponentData(component.Tag, out instanceName, out referenceSet, out componentName,
-                origin, inputCsys, transform);
+            theUfSession.Assem.AskComponentData(component.Tag, out partName, out referenceSet, out instanceName,
+                origin, csysMatrix, transform);
             // Convert the transform matrix to a string
             List<string> matrixValues = new List<string>();
             for (int i = 0; i < transform.GetLength(0); i++) {
@@ -358,10 +358,10 @@ public class Program
     //------------------------------------------------------------------------------
     public static void Echo(string output)
     {
-        ListingWindow journal = theSession.ListingWindow;
-        if (!journal.IsOpen)
-            journal.Open();
-        journal.WriteLine(output);
+        ListingWindow listingWindow = theSession.ListingWindow;
+        if (!listingWindow.IsOpen)
+            listingWindow.Open();
+        listingWindow.WriteLine(output);
 
     }
 
