@@ -101,14 +101,14 @@ public class Program
             foreach (var kvp in partToProperties)
             {
                 string outputLine = "";
-                int indexx = 0;
+                int index = 0;
                 foreach (var item in propertiesList)
                 { 
                     if(kvp.Value.ContainsKey(item))
                         outputLine += kvp.Value[item];
-                    if (indexx < propertiesList.Count-1)
+                    if (index < propertiesList.Count-1)
                         outputLine += "|";
-                    indexx++;
+                    index++;
                 }
                 Echo(outputLine + "\n");
             }
@@ -313,7 +313,7 @@ public class Program
         foreach (var kvp in partToProperties)
         {
             string outputLine = "";
-            int indexx = 0;
+            int index = 0;
             // Every row has exactly propertiesList.Count fields, with Count-1 separators.
             // Properties a part lacks are left as empty fields, so the columns always line up with
             // the header.
@@ -321,9 +321,9 @@ public class Program
             {
                 if (kvp.Value.ContainsKey(item))
                     outputLine += kvp.Value[item];
-                if (indexx < propertiesList.Count - 1)
+                if (index < propertiesList.Count - 1)
                     outputLine += "|";
-                indexx++;
+                index++;
             }
             Echo(outputLine + "\n");
 
