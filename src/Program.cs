@@ -288,11 +288,11 @@ public class Program
             }
             // Spaces are used inside the matrix because "|" already separates the fields of the
             // line.
-            return string.Join(" ", matrixValues.ToArray());
+            return string.Join(" ", matrixValues);
         }
         catch (NXOpen.NXException ex)
         {
-            theSession.ListingWindow.WriteFullline("Unable to Query Loaded Component. Error : " + ex.Message.ToString());
+            theSession.ListingWindow.WriteFullline("Unable to Query Loaded Component. Error : " + ex.Message);
         }
 
         return "";
