@@ -18,7 +18,7 @@ public class Program
     static int indx = 0;
     public static List<string> propertiesInfo = new List<string>();
 
-    // New globals for enhanced x-ref and transform reporting
+    // Globals for x-ref and transform reporting
     public static List<string> parentChildWithTransform = new List<string>();
     public static List<string> propertiesList = new List<string>();
     public static Dictionary<string, int> partQuantities = new Dictionary<string, int>();
@@ -200,7 +200,7 @@ public class Program
             // Store in global dictionary
             partToProperties[rootComponent.DisplayName] = properties;
 
-            // Step 2: Recursively process children
+            // Recursively process children
             foreach (NXOpen.Assemblies.Component childComponent in rootComponent.GetChildren())
             {
                 if (childComponent != null)
@@ -304,12 +304,12 @@ public class Program
         StringBuilder section1Sb = new StringBuilder();
         StringBuilder section2Sb = new StringBuilder();
         // Section 1: Write Properties and Values
-        // Step 1: Write Header
+        // Write Header
         section1Sb.AppendLine(string.Join("|", propertiesList));
         Echo("\n\npropertiesList:" + propertiesList.Count + "\n");
         Echo(string.Join("|", propertiesList));
 
-        // Step 2: Write Data Rows
+        // Write Data Rows
         foreach (var kvp in partToProperties)
         {
             string outputLine = "";
@@ -334,10 +334,10 @@ public class Program
         // -------------------------------
         // Section 2: Write Parent-Child-Transform-Quantity
         // -------------------------------
-        // Step 1: Write Header
+        // Write Header
         section2Sb.AppendLine("Parent Name|Child Name|Transformation Matrix|Quantity");
 
-        // Step 2: Write Data Rows
+        // Write Data Rows
         foreach (var line in parentChildWithTransform)
         {
             section2Sb.AppendLine(line);
